@@ -18,6 +18,12 @@ namespace OutlookSyncDb.Tests
                 OnStart(new string[0]);
             }
 
+            public void PauseAndContinue()
+            {
+                OnPause();
+                OnContinue();
+            }
+
             public new void Stop()
             {
                 OnStop();
@@ -30,7 +36,7 @@ namespace OutlookSyncDb.Tests
         }
 
         [Fact]
-        public void StartWithoutLicenseLogsTheSettingsAndAbortsAndStopIsLogged()
+        public void StartAndContinueWithoutLicenseAbortAndStopIsLogged()
         {
             DateTime since = DateTime.Now;
             var service = new TestedService();
@@ -38,11 +44,12 @@ namespace OutlookSyncDb.Tests
             service.Start();
             Assert.Null(service.Component("webserver"));
             Assert.Null(service.Component("syncTaskRunner"));
+            service.PauseAndContinue();
             service.Stop();
 
             var messages = TestEnvironment.LogMessagesSince(since);
             Assert.Contains(messages, message => message.StartsWith("Outlook Sync Db - Dienst wird gestartet...") && message.Contains("RemoteStartActivated: True"));
-            Assert.Contains("Die Lizenz ist nicht ausreichend! Das Starten des Dienstes wird abgebrochen!", messages);
+            Assert.Equal(2, messages.FindAll(message => message == "Die Lizenz ist nicht ausreichend! Das Starten des Dienstes wird abgebrochen!").Count);
             Assert.Contains(messages, message => message.StartsWith("Outlook Sync Db - Dienst gestoppt."));
         }
 
