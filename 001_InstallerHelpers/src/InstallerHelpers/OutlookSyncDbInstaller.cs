@@ -158,9 +158,9 @@ namespace InstallerHelpers
                 if( !EventLog.SourceExists( SharedConstants.EventLogSource, "." ) )
                     EventLog.CreateEventSource( SharedConstants.EventLogSource, SharedConstants.EventLogName );
 
-                // Size and overflow settings are applied only when the log does not exist at this
-                // point.
-                if( !EventLog.Exists( SharedConstants.EventLogName ) )
+                // Size and overflow settings are applied only when the log exists, as it does once
+                // the source above was created in it.
+                if( EventLog.Exists( SharedConstants.EventLogName ) )
                 {
                     using( var ev = new EventLog( SharedConstants.EventLogName ) )
                     {
