@@ -55,7 +55,7 @@ namespace OutlookSyncDb.LiveSync
             catch (Exception ex)
             {
                 LogWriter.Write("Fehler beim Remote-Start: " + ex.Message, EventIdType.RemoteStartFailed);
-                context.Response.StatusCode = 500;
+                context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                 text = ex.Message;
             }
 

@@ -171,11 +171,11 @@ namespace OutlookSyncDb.Shared
         /// </summary>
         private static LicenseData getFromBaseJson( string json )
         {
-            var licData = new LicenseData();
+            LicenseData licData;
 
             using( var ms = new MemoryStream( Encoding.UTF8.GetBytes( json ) ) )     // Convert string to stream
             {
-                licData = new DataContractJsonSerializer( licData.GetType() ).ReadObject( ms ) as LicenseData;  // Deserialize
+                licData = new DataContractJsonSerializer( typeof( LicenseData ) ).ReadObject( ms ) as LicenseData;  // Deserialize
                 ms.Close();
             }
 
